@@ -67,15 +67,6 @@ namespace MeltdownMoon
 					if(Input2.GamePad0.Start.Press){
 						engine.start=true;
 					}
-					if(Input2.GamePad0.Select.Press){
-						// Select toggles the music, so a press while it is paused resumes it and
-						// any other state pauses it.
-						if(bgmPlayer.Status == BgmStatus.Paused){
-							bgmPlayer.Play();
-						} else {
-							bgmPlayer.Pause();
-						}
-					}
 					if(Input2.GamePad0.Square.Press || Input2.GamePad0.L.Press){
 						engine.m = true;
 					}
@@ -104,6 +95,15 @@ namespace MeltdownMoon
 					// events are still polled on every pass.
 					if(Environment.TickCount - tes > 25) {
 						
+						if(Input2.GamePad0.Select.Press){
+							// Select toggles the music, so a press while it is paused resumes it and
+							// any other state pauses it.
+							if(bgmPlayer.Status == BgmStatus.Paused){
+								bgmPlayer.Play();
+							} else {
+								bgmPlayer.Pause();
+							}
+						}
                         // The engine always gets a fixed step of 1 whatever the real elapsed time,
                         // so a slow frame slows the game rather than making it skip.
                         engine.Update(1f);
@@ -136,7 +136,7 @@ namespace MeltdownMoon
 			TransitionDirectionalFade transition = new TransitionDirectionalFade(scene[sceneIndex]);
 			transition.Duration = 1f;
 			// The cubic ease-out makes the fade move fast at first and slow down toward its end.
-			transition.Tween = x => Base.Math.PowEaseOut(x, 3);
+			transition.Tween = x => Sce.PlayStation.HighLevel.GameEngine2D.Base.Math.PowEaseOut(x, 3);
 			director.ReplaceScene(transition);
         }
 		private static Scene[] scene = new Scene[2];

@@ -6,7 +6,7 @@ using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Imaging;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.Core.Input;
-using Sce.PlayStation.HighLevel.GameEngine2D.Base.Math;
+using static Sce.PlayStation.HighLevel.GameEngine2D.Base.Math;
 
 
 namespace MeltdownMoon

@@ -1199,35 +1199,35 @@ namespace MeltdownMoon
                     SpriteList sprites = null;
                     switch (gamestate.grid[y, x].colour)
                     {
-                        case State.STATE_COLOUR_RED:
+                        case State.TYPE_RED:
                             sprites = redSprite;
                             break;
-                        case State.STATE_COLOUR_BLUE:
+                        case State.TYPE_BLUE:
                             sprites = blueSprite;
                             break;
-                        case State.STATE_COLOUR_GREEN:
+                        case State.TYPE_GREEN:
                             sprites = greenSprite;
                             break;
-                        case State.STATE_COLOUR_YELLOW:
+                        case State.TYPE_YELLOW:
                             sprites = yellowSprite;
                             break;
-                        case State.STATE_NULL:
+                        case State.TYPE_NONE:
                             sprites = null;
                             break;
                     }
                     float rot = 0f;
                     switch (gamestate.grid[y, x].direction)
                     {
-                        case State.STATE_DIRECTION_DOWN:
+                        case Node.DIR_DOWN:
                             rot = (float)Math.PI;
                             break;
-                        case State.STATE_DIRECTION_LEFT:
+                        case Node.DIR_LEFT:
                             rot = (float)3 * (float)Math.PI / 2;
                             break;
-                        case State.STATE_DIRECTION_UP:
+                        case Node.DIR_UP:
                             rot = (float)Math.PI / 2;
                             break;
-                        case State.STATE_DIRECTION_RIGHT:
+                        case Node.DIR_RIGHT:
                             rot = (float)0;
                             break;
                     }
