@@ -39,7 +39,11 @@ namespace MeltdownMoon.Tests
 					game.StandardInput.WriteLine(line);
 				}
 				game.StandardInput.Close();
-				Assert.True(game.WaitForExit(120000), "the game did not end with its input");
+				if (!game.WaitForExit(120000))
+				{
+					game.Kill();
+					Assert.Fail("the game did not end with its input");
+				}
 				Assert.Equal(0, game.ExitCode);
 				return output.Result.Split('\n').Select(line => line.TrimEnd('\r')).ToList();
 			}
