@@ -163,16 +163,19 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 		{
 			Scene shown = scene is TransitionDirectionalFade fade ? fade.Next : scene;
 			List<string> entries = new List<string>();
-			for (int i = 0; i < shown.Children.Count; i++)
+			string last = null;
+			int run = 0;
+			foreach (Node node in shown.Children)
 			{
-				int run = 1;
-				SpriteUV sprite = shown.Children[i] as SpriteUV;
-				while (sprite != null && i + run < shown.Children.Count && shown.Children[i + run] is SpriteUV next && next.TextureInfo.Texture.Name == sprite.TextureInfo.Texture.Name)
+				string name = (node as SpriteUV)?.TextureInfo.Texture.Name;
+				if (name != null && name == last)
 				{
-					run++;
+					entries[entries.Count - 1] = name + " x" + ++run;
+					continue;
 				}
-				entries.Add(run > 1 ? sprite.TextureInfo.Texture.Name + " x" + run : shown.Children[i].Entry());
-				i += run - 1;
+				last = name;
+				run = 1;
+				entries.Add(node.Entry());
 			}
 			Console.WriteLine("frame " + ++frame + ": " + string.Join(", ", entries));
 		}

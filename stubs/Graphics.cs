@@ -6,7 +6,6 @@ namespace Sce.PlayStation.Core.Graphics
 {
 	public enum TextureFilterMode
 	{
-		Nearest,
 		Linear
 	}
 

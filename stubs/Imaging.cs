@@ -3,7 +3,6 @@ namespace Sce.PlayStation.Core.Imaging
 {
 	public enum FontStyle
 	{
-		Regular,
 		Bold
 	}
 
