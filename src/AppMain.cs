@@ -117,7 +117,9 @@ namespace MeltdownMoon
 						Director.Instance.PostSwap();
 						Director.Instance.Update();
 					}
-			  } catch(Exception ex){}
+			  } catch(Exception ex){
+				Console.Error.WriteLine(ex);
+			  }
 			}
 			
         }

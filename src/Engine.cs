@@ -1240,16 +1240,20 @@ namespace MeltdownMoon
                         playerSprites = sprites;
                         playerSize = gamestate.grid[y, x].size;
                     }
-                    else
+                    else if (sprites != null)
                     {
                         drawRotmenu(x, (y - gamestate.grid[y, x].fallFar), gamestate.grid[y, x].size, rot, surf, sprites);
                     }
                 }
             }
-            spriteDraw(playerSprites, null,
-                    new Rectangle((gamestate.x * tilew + xoff + tilew / 2 + (int)(FMath.Sin((float)egtf) * 10)),
-                    gamestate.y * tilew + yoff + tilew / 2 + (int)(FMath.Cos((float)egtf) * 10) - gamestate.grid[gamestate.y, gamestate.x].fallFar * tilew,
-                    (int)(tilew * playerSize), (int)(tilew * playerSize)), spin);
+            // A tile of the null colour has no sprite list, so it is not drawn.
+            if (playerSprites != null)
+            {
+                spriteDraw(playerSprites, null,
+                        new Rectangle((gamestate.x * tilew + xoff + tilew / 2 + (int)(FMath.Sin((float)egtf) * 10)),
+                        gamestate.y * tilew + yoff + tilew / 2 + (int)(FMath.Cos((float)egtf) * 10) - gamestate.grid[gamestate.y, gamestate.x].fallFar * tilew,
+                        (int)(tilew * playerSize), (int)(tilew * playerSize)), spin);
+            }
 
             // Tile lists are added by colour, so red tiles sit on top of yellow, green and blue.
             surf.AddChild(blueSprite);

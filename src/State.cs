@@ -160,41 +160,41 @@ namespace MeltdownMoon
         }
 		
 		/// <summary>
-		/// Acts on the selected cell (x, y) and needs at least one live same-colour orthogonal
-		/// neighbour, otherwise it returns 0. killed is reset only here, so the returned count
-		/// carries over between picks.
+		/// Acts on the selected cell (x, y) once it has grown and has at least one live, grown
+		/// same-colour orthogonal neighbour, otherwise it returns 0. killed is reset only here, so
+		/// the returned count carries over between picks.
 		/// </summary>
 		public int destroySelected() {
 			int found=0;
             if ((y < (grid_height - 1)) && (grid[(y + 1), x].colour == grid[y, x].colour))
             {
-                if (!grid[y + 1, x].shrinking)
+                if (!grid[y + 1, x].shrinking && grid[y + 1, x].grown)
                 {
                     found++;
                 }
             }
             if ((y > 0) && (grid[y - 1, x].colour == grid[y, x].colour))
             {
-                if (!grid[y - 1, x].shrinking)
+                if (!grid[y - 1, x].shrinking && grid[y - 1, x].grown)
                 {
                     found++;
                 }
             }
             if ((x < (grid_width - 1))  && (grid[y, x + 1].colour == grid[y, x].colour))
             {
-                if (!grid[y, x + 1].shrinking)
+                if (!grid[y, x + 1].shrinking && grid[y, x + 1].grown)
                 {
                     found++;
                 }
             }
             if ((x > 0)  && (grid[y, x - 1].colour == grid[y, x].colour))
             {
-                if (!grid[y, x - 1].shrinking)
+                if (!grid[y, x - 1].shrinking && grid[y, x - 1].grown)
                 {
                     found++;
                 }
             }
-			if(found<1) {
+			if(found<1 || !grid[y,x].grown) {
 				return 0;
 			}
 			// In classic mode, shrunk tiles are refilled only after the running count passes 5.

@@ -54,9 +54,16 @@ namespace MeltdownMoon.Tests
 			Assert.Equal(0, Pick(state, 0, 0));
 			state.grid[3, 4].shrinking = true;
 			Assert.Equal(0, Pick(state, 4, 2));
+			// Nor does a pair with a tile still growing in, whichever of the two is picked, and
+			// the board is not reshuffled for it.
+			state.grid[3, 4].shrinking = false;
+			state.grid[3, 4].grown = false;
+			Assert.Equal(0, Pick(state, 4, 2));
+			Assert.Equal(0, Pick(state, 4, 3));
 			Assert.Equal(0, state.score);
 			Assert.False(state.grid[2, 4].shrinking);
 			Assert.False(state.grid[0, 0].shrinking);
+			Assert.True(state.grid[0, 0].grown);
 		}
 
 		[Fact]
